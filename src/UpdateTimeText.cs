@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class UpdateTimeText : MonoBehaviour {
+	public string text = "";
+
+	public virtual void SetUpdateTime (string time) {
+		text = time;
+	}
+}
