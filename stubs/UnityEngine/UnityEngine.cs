@@ -12,10 +12,7 @@ using System.Text;
 using System.Threading.Tasks;
 
 namespace UnityEngine {
-	public class Object {
-	}
-
-	public class Component : Object {
+	public class Component {
 		public GameObject gameObject;
 	}
 
@@ -35,7 +32,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public class GameObject : Object {
+	public class GameObject {
 		public string name;
 		public bool active = true;
 		public Transform transform = new Transform();
@@ -80,7 +77,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public class Texture2D : Object {
+	public class Texture2D {
 		public byte[] bytes;
 	}
 
