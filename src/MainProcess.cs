@@ -3,6 +3,7 @@ using System;
 using System.Text;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 [Serializable]
 public class NumberStruct{
@@ -332,21 +333,21 @@ public class MainProcess : MonoBehaviour {
 		
 		string mynum = WWW.EscapeURL(mynumber);
 		string agreenum = WWW.EscapeURL(agreenumber);
-		float coodx = latitude;
-		float coody = longitude;
+		string coodx = latitude.ToString(CultureInfo.InvariantCulture);
+		string coody = longitude.ToString(CultureInfo.InvariantCulture);
 		string hash = MD5.Md5Sum(mynum + coodx + coody + agreenum + secretCode); 
 		string loginurl = "http://www.tracker-service.example/unitygames/nizainar_push.php?"+"mynumber="+mynum+"&coodx="+coodx+"&coody="+coody+"&agreenumber="+agreenum+"&check="+hash;
 		
 		AutoSetTime = Time.realtimeSinceStartup+60;
 		MyInfoLoader = true;
 		WebTime = Time.realtimeSinceStartup;
-		MapWWW = new WWW(loginurl);
-		yield return MapWWW;
-		if (!string.IsNullOrEmpty(MapWWW.error)) {
+		WWW www = MapWWW = new WWW(loginurl);
+		yield return www;
+		if (!string.IsNullOrEmpty(www.error)) {
 			MyInfoLoader = false;
 			Debug.Log("error");
 		} else {
-			System.IO.StringReader sr = new System.IO.StringReader(MapWWW.text);
+			System.IO.StringReader sr = new System.IO.StringReader(www.text);
 			string msg = sr.ReadLine();
 			MyInfoLoader = false;
 			
@@ -361,16 +362,16 @@ public class MainProcess : MonoBehaviour {
 		string loginurl = "http://www.tracker-service.example/unitygames/nizainar_get.php?"+"mynumber="+mynum+"&agreenumber="+agreenum+"&check="+hash;
 		YourInfoLoader = true;
 		WebTime = Time.realtimeSinceStartup;
-		MapWWW = new WWW(loginurl);
-		yield return MapWWW;
-		if (!string.IsNullOrEmpty(MapWWW.error)) {
+		WWW www = MapWWW = new WWW(loginurl);
+		yield return www;
+		if (!string.IsNullOrEmpty(www.error)) {
 			Debug.Log("error");
 			YourInfoLoader = false;
 		} else {
 			YourInfoLoader = false;
-			System.IO.StringReader sr = new System.IO.StringReader(MapWWW.text);
+			System.IO.StringReader sr = new System.IO.StringReader(www.text);
 			
-			Debug.Log(MapWWW.text);
+			Debug.Log(www.text);
 			
 			string msg = sr.ReadLine();
 			int flag = int.Parse(sr.ReadLine());
@@ -395,6 +396,8 @@ public class MainProcess : MonoBehaviour {
     }
 
     public virtual void LoadMyPos () {
+		string latitude = this.latitude.ToString(CultureInfo.InvariantCulture);
+		string longitude = this.longitude.ToString(CultureInfo.InvariantCulture);
 		string mapurl = "http://maps.googleapis.com/maps/api/staticmap?center="+latitude+","+longitude+"&zoom="+zoomlevel+"&size=2048x2048&markers=color:blue%7Clabel:M%7C"+latitude+","+longitude+"&maptype="+maytypestring+"&sensor=true&mobile=true&key=YOUR_GOOGLE_MAPS_API_KEY";
 		if(maptypenum == 2)mapurl = "http://staticmap.openstreetmap.de/staticmap.php?center="+latitude+","+longitude+"&zoom="+zoomlevel+"&size=2048x2048&markers="+latitude+","+longitude+",ol-marker-gold";
 		StartCoroutine_Auto (GetMap(mapurl));
@@ -409,17 +412,17 @@ public class MainProcess : MonoBehaviour {
     public virtual IEnumerator GetMap(string mapurl) {
     	MapLoader = true;
     	WebTime = Time.realtimeSinceStartup;
-		MapWWW = new WWW(mapurl);
+		WWW www = MapWWW = new WWW(mapurl);
     	Debug.Log("Map : loading");
     	bool errorflag = false;
-		yield return MapWWW;
-		if (MapWWW.error != null) {
+		yield return www;
+		if (www.error != null) {
 			MapLoader = false;
 			errorflag = true;
-			Debug.Log(MapWWW.error);
+			Debug.Log(www.error);
 		}
 		MapLoader = false;
-		MapGUIObject.SendMessage("SetTexture",MapWWW.texture);
+		if(errorflag == false)MapGUIObject.SendMessage("SetTexture",www.texture);
 		MapGUIObject.transform.position = new Vector3(0,0,0);
     }
 

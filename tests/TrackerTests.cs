@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -20,7 +21,9 @@ public class TrackerTests {
 
 	[Fact]
 	public void APushKeepsMyPositionAndLoadsMyMap() {
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 		var me = Located("09011110001", "09033330001", "35.6895 139.6917");
+		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 		var kept = TrackerServer.positions["09011110001"];
 		Assert.Equal(("09033330001", "35.6895", "139.6917"), (kept.agreenumber, kept.coodx, kept.coody));
 		Assert.Contains("staticmap?center=35.6895,139.6917&zoom=0&size=2048x2048&markers=color:blue%7Clabel:M%7C35.6895,139.6917", me.main.MapWWW.url);
@@ -41,6 +44,10 @@ public class TrackerTests {
 		StartTests.Play(me, "GetYourPos");
 		Assert.Matches(@"UpdateTime \| time \d{4}-\d\d-\d\d \d\d:\d\d:\d\d \|", me.screen);
 		Assert.Contains("center=34.6937,135.5023&zoom=0&size=2048x2048&markers=color:red%7Clabel:Y%7C34.6937,135.5023", me.main.MapWWW.url);
+
+		StartTests.Play(me, "GetYourPos", "ZoomIn");
+		Assert.Contains("UpdateTime", me.screen);
+		Assert.Contains("&zoom=1&", me.main.MapWWW.url);
 
 		output = StartTests.Output(() => StartTests.Play(me, "wait 20.5"));
 		Assert.Contains("Mobclix: smallBanner at bottom", output);
