@@ -21,9 +21,10 @@ public class TrackerTests {
 
 	[Fact]
 	public void APushKeepsMyPositionAndLoadsMyMap() {
+		var culture = CultureInfo.CurrentCulture;
 		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 		var me = Located("09011110001", "09033330001", "35.6895 139.6917");
-		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+		CultureInfo.CurrentCulture = culture;
 		var kept = TrackerServer.positions["09011110001"];
 		Assert.Equal(("09033330001", "35.6895", "139.6917"), (kept.agreenumber, kept.coodx, kept.coody));
 		Assert.Contains("staticmap?center=35.6895,139.6917&zoom=0&size=2048x2048&markers=color:blue%7Clabel:M%7C35.6895,139.6917", me.main.MapWWW.url);
