@@ -46,7 +46,7 @@ public class MainProcess : MonoBehaviour {
 	public bool				mymapview				= true;//trueじゃなければ他人マップ
 	public int				zoomlevel				= 0;
 	public int          	maptypenum              = 0;
-	public string       	maytypestring           = "";//roadmapで通常 satelliteで航空写真
+	public string       	maptypestring           = "";//roadmapで通常 satelliteで航空写真
 	public float 			latitude 				= 0;//マイ位置 緯度
 	public float 			longitude 				= 0;//マイ位置 経度
 	public string			othercoodx				= "";
@@ -85,7 +85,7 @@ public class MainProcess : MonoBehaviour {
 			LaterInit = false;
 		}
 		
-		maytypestring = "satellite";
+		maptypestring = "satellite";
 		maptypenum = 0;
 		Refreshtime = 0;
 		if(LaterInit == false){Input.location.Start (5f, 5f);}
@@ -256,7 +256,7 @@ public class MainProcess : MonoBehaviour {
     }
 
     public virtual void MapType_GoogleSatelite () {
-		maytypestring = "satellite";
+		maptypestring = "satellite";
 		maptypenum = 0;
 		if(mymapview == true){
 			LoadMyPos();
@@ -266,7 +266,7 @@ public class MainProcess : MonoBehaviour {
     }
 
     public virtual void MapType_GoogleNormal () {
-		maytypestring = "roadmap";
+		maptypestring = "roadmap";
 		maptypenum = 1;
 		if(mymapview == true){
 			LoadMyPos();
@@ -276,7 +276,7 @@ public class MainProcess : MonoBehaviour {
     }
 
     public virtual void MapType_OpenStreet () {
-		maytypestring = "roadmap";
+		maptypestring = "roadmap";
 		maptypenum = 2;
 		if(mymapview == true){
 			LoadMyPos();
@@ -398,13 +398,13 @@ public class MainProcess : MonoBehaviour {
     public virtual void LoadMyPos () {
 		string latitude = this.latitude.ToString(CultureInfo.InvariantCulture);
 		string longitude = this.longitude.ToString(CultureInfo.InvariantCulture);
-		string mapurl = "http://maps.googleapis.com/maps/api/staticmap?center="+latitude+","+longitude+"&zoom="+zoomlevel+"&size=2048x2048&markers=color:blue%7Clabel:M%7C"+latitude+","+longitude+"&maptype="+maytypestring+"&sensor=true&mobile=true&key=YOUR_GOOGLE_MAPS_API_KEY";
+		string mapurl = "http://maps.googleapis.com/maps/api/staticmap?center="+latitude+","+longitude+"&zoom="+zoomlevel+"&size=2048x2048&markers=color:blue%7Clabel:M%7C"+latitude+","+longitude+"&maptype="+maptypestring+"&sensor=true&mobile=true&key=YOUR_GOOGLE_MAPS_API_KEY";
 		if(maptypenum == 2)mapurl = "http://staticmap.openstreetmap.de/staticmap.php?center="+latitude+","+longitude+"&zoom="+zoomlevel+"&size=2048x2048&markers="+latitude+","+longitude+",ol-marker-gold";
 		StartCoroutine_Auto (GetMap(mapurl));
     }
 
     public virtual void LoadOtherPos () {
-		string mapurl = "http://maps.googleapis.com/maps/api/staticmap?center="+othercoodx+","+othercoody+"&zoom="+zoomlevel+"&size=2048x2048&markers=color:red%7Clabel:Y%7C"+othercoodx+","+othercoody+"&maptype="+maytypestring+"&sensor=true&mobile=true&key=YOUR_GOOGLE_MAPS_API_KEY";
+		string mapurl = "http://maps.googleapis.com/maps/api/staticmap?center="+othercoodx+","+othercoody+"&zoom="+zoomlevel+"&size=2048x2048&markers=color:red%7Clabel:Y%7C"+othercoodx+","+othercoody+"&maptype="+maptypestring+"&sensor=true&mobile=true&key=YOUR_GOOGLE_MAPS_API_KEY";
 		if(maptypenum == 2)mapurl = "http://staticmap.openstreetmap.de/staticmap.php?center="+othercoodx+","+othercoody+"&zoom="+zoomlevel+"&size=2048x2048&markers="+othercoodx+","+othercoody+",ol-marker";
 		StartCoroutine_Auto (GetMap(mapurl));
     }
