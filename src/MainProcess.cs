@@ -318,7 +318,6 @@ public class MainProcess : MonoBehaviour {
     }
 
     public virtual IEnumerator PushMyPos(bool flag) {
-		bool z = true;
 		if (Input.location.status == LocationServiceStatus.Running){
 			latitude = Input.location.lastData.latitude;
 			longitude = Input.location.lastData.longitude;
@@ -351,7 +350,7 @@ public class MainProcess : MonoBehaviour {
 			string msg = sr.ReadLine();
 			MyInfoLoader = false;
 			
-			if(flag == z){LoadMyPos();}
+			if(flag == true){LoadMyPos();}
 		}
     }
 
